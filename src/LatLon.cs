@@ -8,6 +8,7 @@ namespace GeoLocation
     public class GeoLocation
     {
         private string Key = "put your own api key here";
+        public string Url = "https://maps.googleapis.com/maps/api/geocode/json";
 
         /// <summary>
         /// Returns null on network failure, empty response, non-OK status, an imprecise match or
@@ -25,7 +26,7 @@ namespace GeoLocation
                 // The address is URL-encoded so spaces, commas and ampersands cannot break or
                 // extend the query string.
                 strAddress = HttpUtility.UrlEncode(strAddress);
-                string strURL = "https://maps.googleapis.com/maps/api/geocode/json?key=" + Key + "&address=" + strAddress;
+                string strURL = Url + "?key=" + Key + "&address=" + strAddress;
                 strReturn = client.DownloadString(strURL);
                 if(strReturn == null || strReturn == "")
                 {
@@ -85,7 +86,7 @@ namespace GeoLocation
             { 
                 // Invariant culture keeps the decimal point a dot, e.g. 52.5 rather than "52,5",
                 // which would split the latlng pair on a comma.
-                string strURL = "https://maps.googleapis.com/maps/api/geocode/json?latlng=" + dblLatitude.ToString(CultureInfo.InvariantCulture) + "," + dblLongitude.ToString(CultureInfo.InvariantCulture) + "&key=" + Key;
+                string strURL = Url + "?latlng=" + dblLatitude.ToString(CultureInfo.InvariantCulture) + "," + dblLongitude.ToString(CultureInfo.InvariantCulture) + "&key=" + Key;
                 strReturn = client.DownloadString(strURL);
                 if (strReturn == null || strReturn == "")
                 {
