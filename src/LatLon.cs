@@ -16,7 +16,7 @@ namespace GeoLocation
         /// </summary>
         public LatitudeLongitude AddressToLocation(string strAddress)
         {
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
             client.Headers["User-Agent"] = "Mozilla/4.0 (Compatible; Windows NT 5.1; MSIE 6.0)";
 
             string strReturn = "";
@@ -77,7 +77,7 @@ namespace GeoLocation
 
         public AddressClass LocationToAddress(double dblLatitude, double dblLongitude)
         {
-            WebClient client = new WebClient();
+            using WebClient client = new WebClient();
             client.Headers["User-Agent"] = "Mozilla/4.0 (Compatible; Windows NT 5.1; MSIE 6.0)";
 
             string strReturn = "";
