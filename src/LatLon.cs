@@ -41,7 +41,7 @@ namespace GeoLocation
             JObject json;
             try
             {
-                json = Newtonsoft.Json.Linq.JObject.Parse(strReturn);
+                json = JObject.Parse(strReturn);
                 if(json["status"].ToString() != "OK")
                 {
                     return null;
@@ -101,7 +101,7 @@ namespace GeoLocation
             JObject json;
             try
             {
-                json = Newtonsoft.Json.Linq.JObject.Parse(strReturn);
+                json = JObject.Parse(strReturn);
                 if(json == null)
                 {
                     return null;
