@@ -62,12 +62,11 @@ namespace GeoLocation
                 {
                     return null;
                 }
-                LatitudeLongitude ll = new LatitudeLongitude()
+                return new LatitudeLongitude()
                 {
                     Latitude = json["results"][0]["geometry"]["location"]["lat"].ToObject<double>(),
                     Longitude = json["results"][0]["geometry"]["location"]["lng"].ToObject<double>()
                 };
-                return ll;
             }
             catch
             {
@@ -174,8 +173,7 @@ namespace GeoLocation
 
                 if(strItemType == strItem)
                 {
-                    string strReturn = json["results"][0]["address_components"][i]["long_name"].ToString();
-                    return strReturn;
+                    return json["results"][0]["address_components"][i]["long_name"].ToString();
                 }
 
                 i++;
